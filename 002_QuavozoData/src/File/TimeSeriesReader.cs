@@ -180,9 +180,9 @@ namespace Quavozo.Data.File
             {
                 var timestamp = ParseLong(tokens[0]);
                 var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                // Values above 1e9 are divided by 100 and added as ticks, otherwise they are read
-                // as seconds since the Unix epoch.
-                if (timestamp > 1e9)
+                // Values above 1e12 are nanoseconds, divided by 100 and added as ticks, otherwise
+                // they are read as seconds since the Unix epoch.
+                if (timestamp > 1e12)
                     return epoch.AddTicks(timestamp / 100);
                 return epoch.AddSeconds(timestamp);
             }
