@@ -1,0 +1,20 @@
+using Microsoft.Office.Tools;
+
+namespace Quavozo.Excel.TimeSeries
+{
+    /// <summary>
+    /// The add-in that Excel loads.
+    /// </summary>
+    public class ThisAddIn : AddInBase
+    {
+        public ThisAddIn()
+        {
+            Globals.ThisAddIn = this;
+        }
+    }
+
+    internal static class Globals
+    {
+        public static ThisAddIn ThisAddIn { get; set; }
+    }
+}
