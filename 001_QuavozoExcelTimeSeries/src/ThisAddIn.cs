@@ -1,3 +1,4 @@
+using Microsoft.Office.Core;
 using Microsoft.Office.Tools;
 
 namespace Quavozo.Excel.TimeSeries
@@ -11,6 +12,8 @@ namespace Quavozo.Excel.TimeSeries
         {
             Globals.ThisAddIn = this;
         }
+
+        protected override IRibbonExtensibility CreateRibbonExtensibilityObject() => new Ribbon();
     }
 
     internal static class Globals

@@ -44,7 +44,10 @@ namespace Quavozo.Tests
             }
         }
 
-        internal static object[,] Fill(TimeSeriesObject table, TimeSeriesConfiguration config)
+        /// <summary>
+        /// Starts the table and waits for its download to end.
+        /// </summary>
+        internal static object[,] WaitForTable(TimeSeriesObject table, Action start)
         {
             using (var done = new ManualResetEventSlim())
             {
@@ -53,7 +56,7 @@ namespace Quavozo.Tests
                     if (progress.ProgressPercent == 100) done.Set();
                 };
                 table.ProgressChanged += onProgress;
-                table.Start(config);
+                start();
                 Assert.True(done.Wait(10000));
                 table.Stop();
                 table.ProgressChanged -= onProgress;
@@ -72,14 +75,14 @@ namespace Quavozo.Tests
                 Series = new[] {"xl.fill.a", "xl.fill.b"}, Columns = new[] {"Close", "Open"},
             };
 
-            var values = Fill(table, config);
+            var values = WaitForTable(table, () => table.Start(config));
 
             Assert.Equal(new object[] {"Hour", "xl.fill.a.Close", "xl.fill.a.Open", "xl.fill.b.Close", "xl.fill.b.Open"}, Row(values, 1));
             Assert.Equal(73, values.GetLength(0));
             Assert.Equal(new object[] {Day.AddHours(71), 71.5, null, -71.5, null}, Row(values, 73));
 
             config.Layout = Layout.LinesForEachSeries;
-            values = Fill(table, config);
+            values = WaitForTable(table, () => table.Start(config));
 
             Assert.Equal(new object[] {"Hour", "Series", "Close", "Open"}, Row(values, 1));
             Assert.Equal(145, values.GetLength(0));
@@ -135,7 +138,7 @@ namespace Quavozo.Tests
             Assert.Equal(new[] {"Close"}, config.Columns);
         }
 
-        private static object[] Row(object[,] values, int row) =>
+        internal static object[] Row(object[,] values, int row) =>
             Enumerable.Range(1, values.GetLength(1)).Select(column => values[row, column]).ToArray();
     }
 }
