@@ -135,8 +135,6 @@ namespace Microsoft.Office.Interop.Excel
             _sheet = sheet;
         }
 
-        public int Count => _items.Count;
-
         /// <summary>
         /// A new table over the source range, its first row being the header.
         /// </summary>

@@ -14,11 +14,8 @@ namespace Quavozo.Data.TimeSeries
 
         public TimeSeries(QdbCluster qdb, string alias)
         {
-            Alias = alias;
             _series = qdb.TimeSeries(alias);
         }
-
-        public string Alias { get; }
 
         public IReadOnlyList<string> Columns => _series.Columns;
 
