@@ -27,6 +27,7 @@ namespace Quavozo.Excel.TimeSeries
         {
             _table = table;
             _pool = new TimeSeriesPool(_qdb);
+            _table.DownloadFailed += OnDownloadFailed;
 
             var config = table.Configuration;
             _series = config.Series.ToList();
@@ -132,7 +133,11 @@ namespace Quavozo.Excel.TimeSeries
             SetSelection(begin.HasValue && end.HasValue ? new QdbTimeInterval(begin.Value, end.Value) : null, null);
         }
 
-        public void Dispose() => _qdb.Dispose();
+        public void Dispose()
+        {
+            _table.DownloadFailed -= OnDownloadFailed;
+            _qdb.Dispose();
+        }
 
         private void SetSelection(QdbTimeInterval interval, string preset)
         {
@@ -169,6 +174,8 @@ namespace Quavozo.Excel.TimeSeries
             Series = _series.ToList(),
             Columns = _columns,
         });
+
+        private void OnDownloadFailed(object sender, Exception e) => Error = e;
 
         private void CallQdb(Action action)
         {

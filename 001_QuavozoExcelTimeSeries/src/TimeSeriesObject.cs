@@ -70,6 +70,11 @@ namespace Quavozo.Excel.TimeSeries
         public event EventHandler<TimeSeriesProgress> ProgressChanged;
 
         /// <summary>
+        /// Raised on the worker thread when a download fails; the rows written so far stay.
+        /// </summary>
+        public event EventHandler<Exception> DownloadFailed;
+
+        /// <summary>
         /// Builds the header row; its column count must match the width of the arrays built by
         /// AppendUnmodified and AppendPivoted for the same layout.
         /// </summary>
@@ -167,7 +172,8 @@ namespace Quavozo.Excel.TimeSeries
         }
 
         /// <summary>
-        /// Runs on the worker thread; any exception other than cancellation is not caught here.
+        /// Runs on the worker thread; any exception other than cancellation is raised as
+        /// DownloadFailed, as one escaping the thread would end the host process.
         /// </summary>
         private void DownloadTask()
         {
@@ -223,6 +229,10 @@ namespace Quavozo.Excel.TimeSeries
             catch (OperationCanceledException)
             {
                 // Fine
+            }
+            catch (Exception e)
+            {
+                DownloadFailed?.Invoke(this, e);
             }
         }
 

@@ -57,6 +57,15 @@ namespace Quavozo.Tests
                 "row 2015-01-01 00:02:00 2,5", "row 2015-01-01 00:03:00 2.25,5", "warning 7", "warning 8",
                 "row 2015-01-01 00:06:00 2.5,6"
             }, recorder.Events);
+
+            // Empty fields keep their place: the note column is text, a missing price is a bad row.
+            recorder = new Recorder();
+            TimeSeriesReader.Read(ToStream("ts,note,price\n1420070400,,1.5\n1420070460,,1.75\n1420070520,x,2\n1420070580,,\n"), recorder);
+
+            Assert.Equal(new[]
+            {
+                "header price", "row 2015-01-01 00:00:00 1.5", "row 2015-01-01 00:01:00 1.75", "row 2015-01-01 00:02:00 2", "warning 5"
+            }, recorder.Events);
         }
 
         [Fact]

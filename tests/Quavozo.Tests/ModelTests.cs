@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Quavozo.Data.Sampling;
 using Quavozo.Excel.TimeSeries;
 using Xunit;
 
@@ -59,9 +61,10 @@ namespace Quavozo.Tests
         }
 
         [Fact]
-        public void PickingASeriesThatIsNotStoredEndsInError()
+        public void QdbErrorsEndInTheModelsError()
         {
-            var model = new Model(new TimeSeriesObject(ExcelTests.StartExcel()));
+            var table = new TimeSeriesObject(ExcelTests.StartExcel());
+            var model = new Model(table);
             string changed = null;
             model.PropertyChanged += (sender, e) => changed = e.PropertyName;
 
@@ -69,6 +72,18 @@ namespace Quavozo.Tests
 
             Assert.Equal("Error", changed);
             Assert.Contains("model.missing", model.Error.Message);
+
+            // A download that fails on its thread ends there too, and the host goes on.
+            using (var failed = new ManualResetEventSlim())
+            {
+                model.PropertyChanged += (sender, e) => failed.Set();
+                table.Start(new TimeSeriesConfiguration
+                {
+                    Begin = Day, End = Day.AddDays(1), Sampling = Samplings.Get("Hourly"), Series = new[] {"model.gone"}, Columns = new[] {"Close"},
+                });
+                Assert.True(failed.Wait(10000));
+            }
+            Assert.Contains("model.gone", model.Error.Message);
         }
     }
 }

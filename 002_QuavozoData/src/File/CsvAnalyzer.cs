@@ -135,8 +135,8 @@ namespace Quavozo.Data.File
 
         private static string[] SplitLine(string line, char separator)
         {
-            // Empty fields are dropped, so doubled separators or empty values shift the columns.
-            return line.Split(new[] {separator}, StringSplitOptions.RemoveEmptyEntries);
+            // Empty fields are kept, so an empty value keeps the columns after it in place.
+            return line.Split(new[] {separator}, StringSplitOptions.None);
         }
     }
 }

@@ -158,8 +158,8 @@ namespace Quavozo.Data.File
 
         private string[] Split(string line)
         {
-            var tokens = line.Split(new[] {_format.Separator}, StringSplitOptions.RemoveEmptyEntries);
-            // Because empty fields are removed, a row with a blank value fails here.
+            var tokens = line.Split(new[] {_format.Separator}, StringSplitOptions.None);
+            // Empty fields are kept, so a blank value fails only where it is parsed.
             if (tokens.Length != _format.Columns.Count)
                 throw new TimeSeriesParseException(
                     $"Wrong number of column (expected: {_format.Columns.Count}, actual: {tokens.Length})");
