@@ -37,7 +37,7 @@ namespace Quavozo.Data.File
             var evaluation = _separators.Select(sep => EvaluateSeparator(stream, sep))
                 .OrderByDescending(e => e.Score).First();
 
-            if (evaluation.Score == 0)
+            if (evaluation.Score == SeparatorEvaluation.MinScore)
             {
                 throw new CsvFormatException("Unable to determine the separator");
             }
@@ -98,7 +98,7 @@ namespace Quavozo.Data.File
             stream.Position = 0;
             var reader = new StreamReader(stream);
 
-            var evaluation = new SeparatorEvaluation {Separator = separator, Score = 0, SkippedLines = 0};
+            var evaluation = new SeparatorEvaluation {Separator = separator, Score = SeparatorEvaluation.MinScore, SkippedLines = 0};
 
             // Look at the first N lines
             for (var i = 0; i < 50; i++)
@@ -114,12 +114,12 @@ namespace Quavozo.Data.File
                 {
                     evaluation.Score++;
                     // Stops once 5 consecutive lines agree on the column count.
-                    if (evaluation.Score >= 4)
+                    if (evaluation.Score >= SeparatorEvaluation.MaxScore)
                         break;
                 }
                 else
                 {
-                    evaluation.Score = 0;
+                    evaluation.Score = SeparatorEvaluation.MinScore;
                     evaluation.Columns = columns;
                     evaluation.SkippedLines = i;
                 }
