@@ -9,19 +9,19 @@ namespace Quavozo.Data.TimeSeries
     public class TimeSeriesPool
     {
         private readonly QdbCluster _qdb;
-        private ConcurrentDictionary<string, TimeSeries> _instance;
+        private ConcurrentDictionary<string, TimeSeries> _instances;
 
         public TimeSeriesPool(QdbCluster qdb)
         {
             _qdb = qdb;
-            _instance = new ConcurrentDictionary<string, TimeSeries>();
+            _instances = new ConcurrentDictionary<string, TimeSeries>();
         }
 
         public TimeSeries GetOrCreate(string alias)
         {
             // GetOrAdd may run the factory more than once under a race, but only one instance is
             // stored and returned to every caller.
-            return _instance.GetOrAdd(alias, x => new TimeSeries(_qdb, x));
+            return _instances.GetOrAdd(alias, x => new TimeSeries(_qdb, x));
         }
     }
 }

@@ -30,9 +30,9 @@ namespace Quavozo.Uploader.Gui
             }
 
             // A file drop always yields an array of full paths.
-            string[] s = (string[]) e.Data.GetData(DataFormats.FileDrop);
+            string[] filePaths = (string[]) e.Data.GetData(DataFormats.FileDrop);
 
-            foreach (string filePath in s)
+            foreach (string filePath in filePaths)
             {
                 await TimeSeriesUploader.Globals.Scheduler.EnqueueAsync(filePath);
             }
